@@ -2,6 +2,11 @@ namespace EvlaFen.Controls
 {
 	public partial class StatusBarProgressPanel : System.Windows.Forms.StatusBarPanel
 	{		
+		#region Fields
+		private System.Windows.Forms.ProgressBar progressBar;
+		private bool isAdded;
+		#endregion
+
 		#region Properties
 		public System.Windows.Forms.ProgressBar ProgressBar
 		{

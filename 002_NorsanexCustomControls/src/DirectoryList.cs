@@ -347,6 +347,61 @@ namespace Norsanex.CustomControls
             }
         }
 
+        /// <summary>
+        /// Runs on a thread-pool thread through BeginInvoke from Build. The roots in directoryData
+        /// are counted into llfiles and llfolders, and Display shows the result.
+        /// </summary>
+        private void TraverseFiles()
+        {
+            beginFileCount = fileCount;
+            try
+            {
+                foreach (string root in directoryData)
+                {
+                    if (File.Exists(root))
+                    {
+                        llfiles.AddLast(root);
+                        fileCount++;
+                    }
+                    else
+                    {
+                        TraverseFolder(new DirectoryInfo(root));
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
+                hasErrored = true;
+            }
+            Display();
+        }
+
+        private void TraverseFolder(DirectoryInfo folder)
+        {
+            FileInfo[] files = folder.GetFiles();
+            using (CompareFileInfo comparer = new CompareFileInfo())
+            {
+                Array.Sort(files, comparer);
+            }
+            // Folders end with the separator, so SearchFor can append the user's pattern.
+            llfolders.AddLast(folder.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
+            folderCount++;
+            foreach (FileInfo file in files)
+            {
+                llfiles.AddLast(file.FullName);
+                fileCount++;
+            }
+            ShowProgress();
+            if (traverseDirectory)
+            {
+                foreach (DirectoryInfo subfolder in folder.GetDirectories())
+                {
+                    TraverseFolder(subfolder);
+                }
+            }
+        }
+
         private void TraverseFilesCallback(IAsyncResult ar)
         {
             GetFilesDelegate delegate1 = null;

@@ -424,6 +424,8 @@ namespace Norsanex.CustomControls
             {
                 if (hasErrored)
                 {
+                    copy = false;
+                    remove = false;
                     Cursor = Cursors.Default;
                     progressPanel.ProgressBar.Visible = false;
                     hasErrored = false;
@@ -541,7 +543,7 @@ namespace Norsanex.CustomControls
                         // The counter starts at 0, so the first set is CD_backup_0. It only grows,
                         // and files are taken in list order, so a set is never revisited.
                         copyDestination.Append(counter);
-                        copyDestination.Append("\\");
+                        copyDestination.Append(Path.DirectorySeparatorChar);
 
                         // The loop walks the root folders in directoryData order until the cut-off
                         // tail of the file's folder is found inside that folder. The "?" seed can
@@ -552,8 +554,8 @@ namespace Norsanex.CustomControls
                         while (fileInfo.DirectoryName.IndexOf(ste) < 0)
                         {
                             Dualtester = directoryData[dirindx];
-                            slashIndex = Dualtester.LastIndexOf("\\");
-                            // The file's folder is cut at the position of the last backslash in
+                            slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
+                            // The file's folder is cut at the position of the last separator in
                             // the root path. The tail keeps the root folder's own name and the
                             // subfolders below it, so the tree is rebuilt under the backup set.
                             ste = fileInfo.DirectoryName.Substring(slashIndex);
@@ -563,7 +565,7 @@ namespace Norsanex.CustomControls
                         // after the first one in a folder reuse it.
                         copyDestination.Append(ste);
                         Directory.CreateDirectory(copyDestination.ToString());
-                        copyDestination.Append("\\");
+                        copyDestination.Append(Path.DirectorySeparatorChar);
 
                         copyDestination.Append(fileInfo.Name);
                     }
@@ -578,7 +580,7 @@ namespace Norsanex.CustomControls
                         while (fileInfo.DirectoryName.IndexOf(tester) < 0)
                         {
                             Dualtester = directoryData[dirindx];
-                            slashIndex = Dualtester.LastIndexOf("\\");
+                            slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
                             // When the file's folder path is exactly as long as the cut position,
                             // Substring would return an empty tail, so the folder's own name is
                             // used instead.
@@ -594,7 +596,7 @@ namespace Norsanex.CustomControls
                         }
                         copyDestination.Append(tester);
                         Directory.CreateDirectory(copyDestination.ToString());
-                        copyDestination.Append("\\");
+                        copyDestination.Append(Path.DirectorySeparatorChar);
                         copyDestination.Append(fileInfo.Name);
                     }
                 }

@@ -773,9 +773,9 @@ namespace Norsanex.CustomControls
             {
                 while (listbox.SelectedIndices.Count > 0)
                 {
-                    // SelectedIndex always returns the lowest selected index, so removing one at a
-                    // time until no indices are left deletes every selected entry.
-                    listbox.Items.RemoveAt(listbox.SelectedIndex);
+                    // The highest selected index is removed first, so the lower ones still name
+                    // selected entries (Mono's list box does not shift them after a removal).
+                    listbox.Items.RemoveAt(listbox.SelectedIndices[listbox.SelectedIndices.Count - 1]);
                 }
                 Array.Resize<string>(ref directoryData, listbox.Items.Count);
                 Array.Clear(directoryData, 0, listbox.Items.Count);

@@ -231,6 +231,10 @@ namespace DirectoryListDemo.Tests
             Assert.True(File.Exists(Path.Combine(ui.Dir, "to1", "root", "a.txt")) && File.Exists(Path.Combine(ui.Dir, "to1", "root", "sub", "b.txt")));
             Assert.True(File.Exists(Path.Combine(ui.Dir, "to2", "CD_backup_0", "root", "sub", "b.txt")));
             Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(Path.Combine(ui.Dir, "to0")).Select(Path.GetFileName));
+            // A stopped copy leaves the list to add to as before.
+            ui.Drop(DataFormats.FileDrop, new[] { a });
+            foreach (Func<bool> step in Added(ui, "1 files added.")) yield return step;
+            Assert.Equal(new[] { root, a }, Items(ui.List));
         }
 
         [Fact]

@@ -196,8 +196,12 @@ namespace DirectoryListDemo.Tests
             Assert.Equal("You need to add files first!", ui.Text);
             ui.Press("OK");
             string a = ui.File("root/a.txt", new string('a', 2048)), b = ui.File("root/sub/b.txt"), root = Path.GetDirectoryName(a);
+            string deep = Path.GetDirectoryName(ui.File("x/y/deep/d.txt"));
             ui.Drop(DataFormats.FileDrop, new[] { root });
             foreach (Func<bool> step in Added(ui, "2 files added.")) yield return step;
+            // A root of another depth, added by a later build: each file keeps its own root's tail.
+            ui.Drop(DataFormats.FileDrop, new[] { deep });
+            foreach (Func<bool> step in Added(ui, "1 files added.")) yield return step;
             string[] modes = { "rbConsolidate", "rbDirectoryCopy", "rbBackup", "rbConsolidate", "rbConsolidate" };
             string[] answers = { null, null, null, "Yes", "No" };
             for (int i = 0; i < modes.Length; i++)
@@ -205,6 +209,12 @@ namespace DirectoryListDemo.Tests
                 if (answers[i] != null)
                 {
                     File.Delete(Path.Combine(ui.Dir, "to0", "b.txt"));
+                    File.Delete(Path.Combine(ui.Dir, "to0", "d.txt"));
+                }
+                if (answers[i] == "Yes")
+                {
+                    File.Delete(Path.Combine(ui.Dir, "to0", "a.txt"));
+                    File.Delete(b);
                 }
                 ui.Click(ui.Get<ToolStripMenuItem>("copyFilesToToolStripMenuItem"));
                 yield return ui.Shown("Copyfilesform");
@@ -213,28 +223,29 @@ namespace DirectoryListDemo.Tests
                 Ui.Get<Button>(ui.Current, "btnOK").PerformClick();
                 if (answers[i] != null)
                 {
-                    // a.txt is there already and Overwrite is off.
+                    // Yes: b.txt has gone since it was listed. No: a.txt is there already and Overwrite is off.
                     yield return ui.Message();
-                    Assert.Contains("a.txt", ui.Text);
+                    Assert.Contains(answers[i] == "Yes" ? "b.txt" : "a.txt", ui.Text);
                     ui.Press("OK");
                     yield return () => ui.Message()() && ui.Text == "Would you like to continue?";
                     ui.Press(answers[i]);
                 }
                 yield return () => ui.Message()() && ui.Text.EndsWith("KB copied successfully");
-                Assert.Equal(answers[i] == null ? "2 KB copied successfully" : "0 KB copied successfully", ui.Text);
+                Assert.Equal(answers[i] == "No" ? "0 KB copied successfully" : "2 KB copied successfully", ui.Text);
                 ui.Press("OK");
                 yield return () => ui.List.Enabled;
-                Assert.Equal(new[] { root }, Items(ui.List));
-                // Yes goes on to b.txt, No stops before it.
-                Assert.Equal(answers[i] != "No", File.Exists(Path.Combine(ui.Dir, "to0", "b.txt")));
+                Assert.Equal(new[] { root, deep }, Items(ui.List));
+                // Yes goes on to d.txt, No stops before it.
+                Assert.Equal(answers[i] != "No", File.Exists(Path.Combine(ui.Dir, "to0", "d.txt")));
             }
             Assert.True(File.Exists(Path.Combine(ui.Dir, "to1", "root", "a.txt")) && File.Exists(Path.Combine(ui.Dir, "to1", "root", "sub", "b.txt")));
             Assert.True(File.Exists(Path.Combine(ui.Dir, "to2", "CD_backup_0", "root", "sub", "b.txt")));
+            Assert.True(File.Exists(Path.Combine(ui.Dir, "to1", "deep", "d.txt")) && File.Exists(Path.Combine(ui.Dir, "to2", "CD_backup_0", "deep", "d.txt")));
             Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(Path.Combine(ui.Dir, "to0")).Select(Path.GetFileName));
             // A stopped copy leaves the list to add to as before.
             ui.Drop(DataFormats.FileDrop, new[] { a });
             foreach (Func<bool> step in Added(ui, "1 files added.")) yield return step;
-            Assert.Equal(new[] { root, a }, Items(ui.List));
+            Assert.Equal(new[] { root, deep, a }, Items(ui.List));
         }
 
         [Fact]

@@ -507,102 +507,118 @@ namespace Norsanex.CustomControls
                 // setting it to null.
                 fileInfo = new FileInfo(llfilesNode.Value);
                 llfilesNode = llfilesNode.Next;
-                filesize = fileInfo.Length;
-                iBytes += filesize;
-                // if consolidate == true, all files get copied to one place.
-                if (consolidate == true)
+                // The size is read inside the try, so a file that has gone since it was listed, or
+                // a folder that cannot be made, is reported like a failed copy. filesize is zeroed
+                // first, so the catch takes nothing off for a file whose size was never read.
+                filesize = 0;
+                try
                 {
-                    // The buffer is reset to the destination root for every file, so
-                    // destinationPath has to end with a separator for the file name to land inside
-                    // it.
-                    copyDestination.Replace(copyDestination.ToString(), destinationPath);
-                    copyDestination.Append(fileInfo.Name);
-                }
-                else if (directoryCopy == true || cdBackup == true)
-                {
-                    // The buffer is reset here too, so paths built for one file never carry over
-                    // to the next.
-                    copyDestination.Replace(copyDestination.ToString(), destinationPath);
-                    if (cdBackup == true)
+                    filesize = fileInfo.Length;
+                    iBytes += filesize;
+                    // if consolidate == true, all files get copied to one place.
+                    if (consolidate == true)
                     {
-                        // if size of file being copied + size of previous files copied is less than CD size limit, then copy the
-                        //	file to the same destination, otherwise increment destination counter and copy to new destination.
-                        if (filesize + cdsize <= 734003200)
-                        {
-                            cdsize += filesize;
-                        }
-                        else
-                        {
-                            counter++;
-                            // The new set starts with this file's size, not zero, because the file
-                            // that overflowed the old set is copied into the new one.
-                            cdsize = filesize;
-                        }
-                        // build a file path, for CD backup
-                        copyDestination.Append("CD_backup_");
-                        // The counter starts at 0, so the first set is CD_backup_0. It only grows,
-                        // and files are taken in list order, so a set is never revisited.
-                        copyDestination.Append(counter);
-                        copyDestination.Append(Path.DirectorySeparatorChar);
-
-                        // The loop walks the root folders in directoryData order until the cut-off
-                        // tail of the file's folder is found inside that folder. The "?" seed can
-                        // never appear in a Windows path, so the loop body always runs at least
-                        // once.
-                        dirindx = 0;
-                        ste = "?";
-                        while (fileInfo.DirectoryName.IndexOf(ste) < 0)
-                        {
-                            Dualtester = directoryData[dirindx];
-                            slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
-                            // The file's folder is cut at the position of the last separator in
-                            // the root path. The tail keeps the root folder's own name and the
-                            // subfolders below it, so the tree is rebuilt under the backup set.
-                            ste = fileInfo.DirectoryName.Substring(slashIndex);
-                            dirindx++;
-                        }
-                        // CreateDirectory does nothing if the folder already exists, so files
-                        // after the first one in a folder reuse it.
-                        copyDestination.Append(ste);
-                        Directory.CreateDirectory(copyDestination.ToString());
-                        copyDestination.Append(Path.DirectorySeparatorChar);
-
+                        // The buffer is reset to the destination root for every file, so
+                        // destinationPath has to end with a separator for the file name to land inside
+                        // it.
+                        copyDestination.Replace(copyDestination.ToString(), destinationPath);
                         copyDestination.Append(fileInfo.Name);
                     }
-
-                    // backup files by directory. goes through each directory that is listed in the program until it finds
-                    //	the file's directory that we are trying to copy. Then takes the file path and concatinates the directory
-                    //	so the hierrarchy of the files is maintained.
-                    else if (directoryCopy == true)
+                    else if (directoryCopy == true || cdBackup == true)
                     {
-                        dirindx = 0;
-                        tester = "?";
-                        while (fileInfo.DirectoryName.IndexOf(tester) < 0)
+                        // The buffer is reset here too, so paths built for one file never carry over
+                        // to the next.
+                        copyDestination.Replace(copyDestination.ToString(), destinationPath);
+                        if (cdBackup == true)
                         {
-                            Dualtester = directoryData[dirindx];
-                            slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
-                            // When the file's folder path is exactly as long as the cut position,
-                            // Substring would return an empty tail, so the folder's own name is
-                            // used instead.
-                            if (fileInfo.DirectoryName.Length == slashIndex)
+                            // if size of file being copied + size of previous files copied is less than CD size limit, then copy the
+                            //	file to the same destination, otherwise increment destination counter and copy to new destination.
+                            if (filesize + cdsize <= 734003200)
                             {
-                                tester = fileInfo.Directory.Name;
+                                cdsize += filesize;
                             }
                             else
                             {
-                                tester = fileInfo.DirectoryName.Substring(slashIndex);
+                                counter++;
+                                // The new set starts with this file's size, not zero, because the file
+                                // that overflowed the old set is copied into the new one.
+                                cdsize = filesize;
                             }
-                            dirindx++;
-                        }
-                        copyDestination.Append(tester);
-                        Directory.CreateDirectory(copyDestination.ToString());
-                        copyDestination.Append(Path.DirectorySeparatorChar);
-                        copyDestination.Append(fileInfo.Name);
-                    }
-                }
+                            // build a file path, for CD backup
+                            copyDestination.Append("CD_backup_");
+                            // The counter starts at 0, so the first set is CD_backup_0. It only grows,
+                            // and files are taken in list order, so a set is never revisited.
+                            copyDestination.Append(counter);
+                            copyDestination.Append(Path.DirectorySeparatorChar);
 
-                try
-                {
+                            // The loop walks the root folders in directoryData order until it reaches
+                            // the root that holds the file, and cuts the tail of the file's folder
+                            // from that root alone. The "?" seed can never appear in a Windows path,
+                            // so the loop body always runs at least once.
+                            dirindx = 0;
+                            ste = "?";
+                            while (fileInfo.DirectoryName.IndexOf(ste) < 0)
+                            {
+                                Dualtester = directoryData[dirindx];
+                                slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
+                                // The file's folder is cut at the position of the last separator in
+                                // the root path. The tail keeps the root folder's own name and the
+                                // subfolders below it, so the tree is rebuilt under the backup set.
+                                // A root that holds the file is the file itself or a folder above
+                                // it; any other root leaves the seed, so the next root is tried.
+                                if ((fileInfo.FullName + Path.DirectorySeparatorChar).StartsWith(
+                                    Dualtester.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                                {
+                                    ste = fileInfo.DirectoryName.Substring(slashIndex);
+                                }
+                                dirindx++;
+                            }
+                            // CreateDirectory does nothing if the folder already exists, so files
+                            // after the first one in a folder reuse it.
+                            copyDestination.Append(ste);
+                            Directory.CreateDirectory(copyDestination.ToString());
+                            copyDestination.Append(Path.DirectorySeparatorChar);
+
+                            copyDestination.Append(fileInfo.Name);
+                        }
+
+                        // backup files by directory. goes through each directory that is listed in the program until it finds
+                        //	the file's directory that we are trying to copy. Then takes the file path and concatinates the directory
+                        //	so the hierrarchy of the files is maintained.
+                        else if (directoryCopy == true)
+                        {
+                            dirindx = 0;
+                            tester = "?";
+                            while (fileInfo.DirectoryName.IndexOf(tester) < 0)
+                            {
+                                Dualtester = directoryData[dirindx];
+                                slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
+                                // A root that does not hold the file keeps the seed, as in the CD
+                                // backup loop. When the file's folder path is exactly as long as the
+                                // cut position, Substring would return an empty tail, so the folder's
+                                // own name is used instead.
+                                if (!(fileInfo.FullName + Path.DirectorySeparatorChar).StartsWith(
+                                    Dualtester.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                                {
+                                    tester = "?";
+                                }
+                                else if (fileInfo.DirectoryName.Length == slashIndex)
+                                {
+                                    tester = fileInfo.Directory.Name;
+                                }
+                                else
+                                {
+                                    tester = fileInfo.DirectoryName.Substring(slashIndex);
+                                }
+                                dirindx++;
+                            }
+                            copyDestination.Append(tester);
+                            Directory.CreateDirectory(copyDestination.ToString());
+                            copyDestination.Append(Path.DirectorySeparatorChar);
+                            copyDestination.Append(fileInfo.Name);
+                        }
+                    }
+
                     File.Copy(fileInfo.FullName, copyDestination.ToString(), overwrite);
                     ShowProgress();
                 }
@@ -701,6 +717,10 @@ namespace Norsanex.CustomControls
                 progressPanel.ProgressBar.Maximum = fileCount;
                 progressPanel.ProgressBar.Value = 0;
                 progressPanel.ProgressBar.Visible = true;
+                // The roots are taken from the list, as Serialize does, so every file finds its own
+                // root and Display puts back the whole list, not only the roots of the last build.
+                directoryData = new string[listbox.Items.Count];
+                listbox.Items.CopyTo(directoryData, 0);
                 delegate1 = new CopyFilesDelegate(CopyFiles);
                 delegate1.BeginInvoke(destinationPath, overwrite, cdBackup, consolidate, directoryCopy, new AsyncCallback(CopyFilesCallback), null);
             }

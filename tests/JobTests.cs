@@ -278,6 +278,18 @@ namespace DirectoryListDemo.Tests
                 ui.Press("OK");
                 Assert.Equal(expected.Skip(1), Items(results));
             }
+            // A listed folder is searched, and the search ends, even with no file indexed.
+            for (int i = 0; i < 3; i++)
+            {
+                ui.List.SetSelected(i, true);
+            }
+            ui.Click(ui.Get<Button>("btnRemove"));
+            yield return () => ui.Panels == "Total Files: 0|Total Folders: 0";
+            ui.Drop(DataFormats.FileDrop, new[] { Directory.CreateDirectory(Path.Combine(ui.Dir, "empty")).FullName });
+            foreach (Func<bool> step in Added(ui, "0 files added.")) yield return step;
+            Ui.Get<Button>(search, "btnSearch").PerformClick();
+            yield return ui.Message();
+            Assert.Equal("0 files found!", ui.Text);
         }
 
         [Fact]

@@ -872,9 +872,9 @@ namespace Norsanex.CustomControls
             try
             {
                 searchInformation = stateInfo as SearchInfo;
-                // With no files indexed nothing is searched, and EndUpdate is never reached, so
-                // the results box stays in update mode with a wait cursor.
-                if (fileCount > 0)
+                // Every listed folder is searched, even with no files indexed, so ReturnResults
+                // reaches the last folder, shows the count and ends the update.
+                if (llfolders.Count > 0)
                 {
                     node = llfolders.First;
                     ourFile = searchInformation.filetype;

@@ -757,6 +757,7 @@ namespace Norsanex.CustomControls
                 }
                 catch (Exception e)
                 {
+                    DisposeObject(stream);
                     MessageBox.Show(e.Message, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -778,11 +779,18 @@ namespace Norsanex.CustomControls
                 {
                     Array.Clear(directoryData, 0, directoryData.Length);
                 }
-                // The file is opened outside any try, so a missing file or a bad stream reaches
-                // the caller. The formatter rejects any other type before the cast.
-                directoryData = (string[])formatter.Deserialize(stream);
-                DisposeObject(formatter);
-                stream.Close();
+                // The file is opened and read outside any catch, so a missing file or a bad stream
+                // reaches the caller; the finally closes the stream first. The formatter rejects
+                // any other type before the cast.
+                try
+                {
+                    directoryData = (string[])formatter.Deserialize(stream);
+                    DisposeObject(formatter);
+                }
+                finally
+                {
+                    stream.Close();
+                }
                 Build(directoryData, traverseDirectory);
             }
         }

@@ -68,7 +68,7 @@ namespace DirectoryListDemo.Tests
             ui.Choose(root);
             foreach (Func<bool> step in Added(ui, "3 files added.")) yield return step;
             Assert.Equal("Total Files: 3|Total Folders: 3", ui.Panels);
-            ToolStripMenuItem traverse = ui.Get<ToolStripMenuItem>("toolStripMenuItem2");
+            ToolStripMenuItem traverse = ui.Get<ToolStripMenuItem>("traverseDirectoriesToolStripMenuItem");
             traverse.PerformClick();
             Assert.False(traverse.Checked);
             ui.Click(ui.Get<Button>("btnFolder"));
@@ -168,14 +168,14 @@ namespace DirectoryListDemo.Tests
             ui.List.SetSelected(1, true);
             ui.Click(ui.Get<Button>("btnRemove"));
             yield return () => ui.Panels == "Total Files: 0|Total Folders: 0";
-            ui.Click(ui.Get<ToolStripMenuItem>("oToolStripMenuItem"));
+            ui.Click(ui.Get<ToolStripMenuItem>("loadBackupListToolStripMenuItem"));
             yield return ui.Shown("DialogForm");
             ui.Choose(list);
             foreach (Func<bool> step in Added(ui, "2 files added.")) yield return step;
             Assert.Equal(new[] { a, folder }, Items(ui.List));
             Assert.Equal("Total Files: 2|Total Folders: 1", ui.Panels);
             Ui.Save(other, new List<string> { a });
-            ui.Click(ui.Get<ToolStripMenuItem>("oToolStripMenuItem"));
+            ui.Click(ui.Get<ToolStripMenuItem>("loadBackupListToolStripMenuItem"));
             yield return ui.Shown("DialogForm");
             ui.Choose(other);
             yield return () => ui.Thrown != null;
@@ -302,7 +302,7 @@ namespace DirectoryListDemo.Tests
 
         static IEnumerable<Func<bool>> AboutExit(Ui ui)
         {
-            ui.Click(ui.Get<ToolStripMenuItem>("aboutToolStripMenuItem1"));
+            ui.Click(ui.Get<ToolStripMenuItem>("aboutToolStripMenuItem"));
             yield return ui.Message();
             Assert.Equal("DirectoryListDemo 2.0 : author@mail.example", ui.Text);
             Assert.Equal("About DirectoryListDemo", ui.Current.Text);

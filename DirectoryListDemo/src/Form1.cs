@@ -14,18 +14,18 @@ namespace DirectoryListDemo
         private Button btnRemove;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem fileToolStripMenuItem;
-        private ToolStripMenuItem aboutToolStripMenuItem;
-        private ToolStripMenuItem oToolStripMenuItem;
+        private ToolStripMenuItem helpToolStripMenuItem;
+        private ToolStripMenuItem loadBackupListToolStripMenuItem;
         private ToolStripMenuItem saveBackupListToolStripMenuItem;
         private ToolStripSeparator toolStripMenuItem1;
         private ToolStripMenuItem exitToolStripMenuItem;
-        private ToolStripMenuItem aboutToolStripMenuItem1;
+        private ToolStripMenuItem aboutToolStripMenuItem;
         private DirectoryList myList;
         private ContextMenuStrip contextMenuStrip1;
         private ToolStripMenuItem copyFilesToToolStripMenuItem;
         private ToolStripMenuItem searchForToolStripMenuItem1;
         private ToolStripMenuItem optionsToolStripMenuItem;
-        private ToolStripMenuItem toolStripMenuItem2;
+        private ToolStripMenuItem traverseDirectoriesToolStripMenuItem;
         private IContainer components;
         private SearchForm mySearchForm;
         private int index,count;
@@ -62,14 +62,14 @@ namespace DirectoryListDemo
             this.btnRemove = new Button();
             this.menuStrip1 = new MenuStrip();
             this.fileToolStripMenuItem = new ToolStripMenuItem();
-            this.oToolStripMenuItem = new ToolStripMenuItem();
+            this.loadBackupListToolStripMenuItem = new ToolStripMenuItem();
             this.saveBackupListToolStripMenuItem = new ToolStripMenuItem();
             this.toolStripMenuItem1 = new ToolStripSeparator();
             this.exitToolStripMenuItem = new ToolStripMenuItem();
             this.optionsToolStripMenuItem = new ToolStripMenuItem();
-            this.toolStripMenuItem2 = new ToolStripMenuItem();
+            this.traverseDirectoriesToolStripMenuItem = new ToolStripMenuItem();
+            this.helpToolStripMenuItem = new ToolStripMenuItem();
             this.aboutToolStripMenuItem = new ToolStripMenuItem();
-            this.aboutToolStripMenuItem1 = new ToolStripMenuItem();
             this.myList = new DirectoryList();
             this.contextMenuStrip1 = new ContextMenuStrip(this.components);
             this.copyFilesToToolStripMenuItem = new ToolStripMenuItem();
@@ -119,7 +119,7 @@ namespace DirectoryListDemo
             this.menuStrip1.Items.AddRange(new ToolStripItem[] {
                 this.fileToolStripMenuItem,
                 this.optionsToolStripMenuItem,
-                this.aboutToolStripMenuItem});
+                this.helpToolStripMenuItem});
             this.menuStrip1.Location = new Point(0, -1);
             this.menuStrip1.Name = "menuStrip1";
             this.menuStrip1.RenderMode = ToolStripRenderMode.System;
@@ -131,7 +131,7 @@ namespace DirectoryListDemo
             // 
             this.fileToolStripMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
             this.fileToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
-                this.oToolStripMenuItem,
+                this.loadBackupListToolStripMenuItem,
                 this.saveBackupListToolStripMenuItem,
                 this.toolStripMenuItem1,
                 this.exitToolStripMenuItem});
@@ -139,13 +139,13 @@ namespace DirectoryListDemo
             this.fileToolStripMenuItem.Size = new Size(37, 20);
             this.fileToolStripMenuItem.Text = "&File";
             // 
-            // oToolStripMenuItem
+            // loadBackupListToolStripMenuItem
             // 
-            this.oToolStripMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
-            this.oToolStripMenuItem.Name = "oToolStripMenuItem";
-            this.oToolStripMenuItem.Size = new Size(172, 22);
-            this.oToolStripMenuItem.Text = "&Load Backup List...";
-            this.oToolStripMenuItem.Click += new EventHandler(this.oToolStripMenuItem_Click);
+            this.loadBackupListToolStripMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
+            this.loadBackupListToolStripMenuItem.Name = "loadBackupListToolStripMenuItem";
+            this.loadBackupListToolStripMenuItem.Size = new Size(172, 22);
+            this.loadBackupListToolStripMenuItem.Text = "&Load Backup List...";
+            this.loadBackupListToolStripMenuItem.Click += new EventHandler(this.loadBackupListToolStripMenuItem_Click);
             // 
             // saveBackupListToolStripMenuItem
             // 
@@ -169,34 +169,34 @@ namespace DirectoryListDemo
             // optionsToolStripMenuItem
             // 
             this.optionsToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
-                this.toolStripMenuItem2});
+                this.traverseDirectoriesToolStripMenuItem});
             this.optionsToolStripMenuItem.Name = "optionsToolStripMenuItem";
             this.optionsToolStripMenuItem.Size = new Size(80, 20);
             this.optionsToolStripMenuItem.Text = "Preferences";
             // 
-            // toolStripMenuItem2
+            // traverseDirectoriesToolStripMenuItem
             // 
-            this.toolStripMenuItem2.Checked = true;
-            this.toolStripMenuItem2.CheckState = CheckState.Checked;
-            this.toolStripMenuItem2.Name = "toolStripMenuItem2";
-            this.toolStripMenuItem2.Size = new Size(177, 22);
-            this.toolStripMenuItem2.Text = "Traverse Directories";
-            this.toolStripMenuItem2.Click += new EventHandler(this.toolStripMenuItem2_Click);
+            this.traverseDirectoriesToolStripMenuItem.Checked = true;
+            this.traverseDirectoriesToolStripMenuItem.CheckState = CheckState.Checked;
+            this.traverseDirectoriesToolStripMenuItem.Name = "traverseDirectoriesToolStripMenuItem";
+            this.traverseDirectoriesToolStripMenuItem.Size = new Size(177, 22);
+            this.traverseDirectoriesToolStripMenuItem.Text = "Traverse Directories";
+            this.traverseDirectoriesToolStripMenuItem.Click += new EventHandler(this.traverseDirectoriesToolStripMenuItem_Click);
+            // 
+            // helpToolStripMenuItem
+            // 
+            this.helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+                this.aboutToolStripMenuItem});
+            this.helpToolStripMenuItem.Name = "helpToolStripMenuItem";
+            this.helpToolStripMenuItem.Size = new Size(44, 20);
+            this.helpToolStripMenuItem.Text = "&Help";
             // 
             // aboutToolStripMenuItem
             // 
-            this.aboutToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
-                this.aboutToolStripMenuItem1});
             this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
-            this.aboutToolStripMenuItem.Size = new Size(44, 20);
-            this.aboutToolStripMenuItem.Text = "&Help";
-            // 
-            // aboutToolStripMenuItem1
-            // 
-            this.aboutToolStripMenuItem1.Name = "aboutToolStripMenuItem1";
-            this.aboutToolStripMenuItem1.Size = new Size(208, 22);
-            this.aboutToolStripMenuItem1.Text = "About DirectoryListDemo";
-            this.aboutToolStripMenuItem1.Click += new EventHandler(this.aboutToolStripMenuItem1_Click);
+            this.aboutToolStripMenuItem.Size = new Size(208, 22);
+            this.aboutToolStripMenuItem.Text = "About DirectoryListDemo";
+            this.aboutToolStripMenuItem.Click += new EventHandler(this.aboutToolStripMenuItem_Click);
             // 
             // myList
             // 
@@ -270,7 +270,7 @@ namespace DirectoryListDemo
                 String[] fFolder = { fbdFolder.SelectedPath };
                 // Build takes an array of paths, so the single chosen folder is wrapped in a
                 // one-element array.
-                this.myList.Build(fFolder, toolStripMenuItem2.Checked);  
+                this.myList.Build(fFolder, traverseDirectoriesToolStripMenuItem.Checked);  
                 fFolder = null;
             }
             fbdFolder.Dispose();
@@ -280,11 +280,11 @@ namespace DirectoryListDemo
         {
             // The traversal preference is pushed to the list before Remove, so removing a folder
             // follows the current menu setting rather than the one used when it was added.
-            this.myList.TraverseDirectory=toolStripMenuItem2.Checked;
+            this.myList.TraverseDirectory=traverseDirectoriesToolStripMenuItem.Checked;
             this.myList.Remove();
         }
 
-        private void oToolStripMenuItem_Click(object sender, EventArgs e)
+        private void loadBackupListToolStripMenuItem_Click(object sender, EventArgs e)
         {
             OpenFileDialog fbdFiles = new OpenFileDialog();
             fbdFiles.Filter = "Backup List (*.lst)|*.lst";
@@ -298,8 +298,8 @@ namespace DirectoryListDemo
             {
                 // TraverseDirectory is set as well as passed to Deserialize, so the loaded list
                 // matches the menu's current traversal setting.
-                this.myList.TraverseDirectory = toolStripMenuItem2.Checked;
-                this.myList.Deserialize(fbdFiles.FileName, toolStripMenuItem2.Checked);
+                this.myList.TraverseDirectory = traverseDirectoriesToolStripMenuItem.Checked;
+                this.myList.Deserialize(fbdFiles.FileName, traverseDirectoriesToolStripMenuItem.Checked);
             }
             fbdFiles.Dispose();
         }
@@ -342,11 +342,11 @@ namespace DirectoryListDemo
                 // adds them, even .lst ones.
                 if (fbdFiles.FileNames.Length==1 && fbdFiles.FileName.IndexOf(".lst")>0)
                 {
-                    this.myList.Deserialize(fbdFiles.FileName, toolStripMenuItem2.Checked);
+                    this.myList.Deserialize(fbdFiles.FileName, traverseDirectoriesToolStripMenuItem.Checked);
                 }
                 else
                 {
-                    this.myList.Build(fbdFiles.FileNames, toolStripMenuItem2.Checked);
+                    this.myList.Build(fbdFiles.FileNames, traverseDirectoriesToolStripMenuItem.Checked);
                 }
             }
             fbdFiles.Dispose();
@@ -371,16 +371,16 @@ namespace DirectoryListDemo
             // every dropped path is added.
             if (iList[0].IndexOf(".lst") > 0)
             {
-                this.myList.Deserialize(iList[0], toolStripMenuItem2.Checked);
+                this.myList.Deserialize(iList[0], traverseDirectoriesToolStripMenuItem.Checked);
             }        
             else
             {
-                this.myList.Build(iList, toolStripMenuItem2.Checked);      
+                this.myList.Build(iList, traverseDirectoriesToolStripMenuItem.Checked);      
             }
             iList = null;
         }
 
-        private void aboutToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             MessageBox.Show("DirectoryListDemo 2.0 : author@mail.example", "About DirectoryListDemo", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button2);
         }
@@ -415,14 +415,14 @@ namespace DirectoryListDemo
         /// click. It starts checked, although the list's own TraverseDirectory starts false; each
         /// add, load or remove reads this check.
         /// </summary>
-        private void toolStripMenuItem2_Click(object sender, EventArgs e)
+        private void traverseDirectoriesToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (toolStripMenuItem2.Checked)
+            if (traverseDirectoriesToolStripMenuItem.Checked)
             {
-                toolStripMenuItem2.Checked = false;
+                traverseDirectoriesToolStripMenuItem.Checked = false;
             }else
             {
-                toolStripMenuItem2.Checked = true;
+                traverseDirectoriesToolStripMenuItem.Checked = true;
             }
         }
 

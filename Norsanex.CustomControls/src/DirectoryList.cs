@@ -23,7 +23,7 @@ namespace Norsanex.CustomControls
         private delegate void GetFilesDelegate();
         private delegate void ReturnResultsDelegate(object stateInfo);
         private delegate void GetResultsDelegate(object stateInfo);
-        private delegate void CopyFilesDelegate(string destinationPath, bool overwrite, bool cdBackup, bool consolidate, bool directorCopy);
+        private delegate void CopyFilesDelegate(string destinationPath, bool overwrite, bool cdBackup, bool consolidate, bool directoryCopy);
 
         // properties
         private ListBox listbox;
@@ -447,9 +447,9 @@ namespace Norsanex.CustomControls
 
                     // The files added by this build are the total minus the count taken before it.
                     // beginFileCount has to be set before the traversal starts counting.
-                    int dualFileCount = fileCount - beginFileCount;
+                    int addedFileCount = fileCount - beginFileCount;
 
-                    MessageBox.Show(dualFileCount + " files added.", "DirectoryList Results", MessageBoxButtons.OK,
+                    MessageBox.Show(addedFileCount + " files added.", "DirectoryList Results", MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                 }
                 listbox.Enabled = true;
@@ -494,8 +494,8 @@ namespace Norsanex.CustomControls
             long filesize;
             LinkedListNode<string> llfilesNode;
             string tester;
-            string ste;
-            string Dualtester;
+            string folderTail;
+            string root;
 
             llfilesNode = llfiles.First;
             cdsize = 0;
@@ -556,26 +556,26 @@ namespace Norsanex.CustomControls
                             // from that root alone. The "?" seed can never appear in a Windows path,
                             // so the loop body always runs at least once.
                             dirindx = 0;
-                            ste = "?";
-                            while (fileInfo.DirectoryName.IndexOf(ste) < 0)
+                            folderTail = "?";
+                            while (fileInfo.DirectoryName.IndexOf(folderTail) < 0)
                             {
-                                Dualtester = directoryData[dirindx];
-                                slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
+                                root = directoryData[dirindx];
+                                slashIndex = root.LastIndexOf(Path.DirectorySeparatorChar);
                                 // The file's folder is cut at the position of the last separator in
                                 // the root path. The tail keeps the root folder's own name and the
                                 // subfolders below it, so the tree is rebuilt under the backup set.
                                 // A root that holds the file is the file itself or a folder above
                                 // it; any other root leaves the seed, so the next root is tried.
                                 if ((fileInfo.FullName + Path.DirectorySeparatorChar).StartsWith(
-                                    Dualtester.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                                    root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                                 {
-                                    ste = fileInfo.DirectoryName.Substring(slashIndex);
+                                    folderTail = fileInfo.DirectoryName.Substring(slashIndex);
                                 }
                                 dirindx++;
                             }
                             // CreateDirectory does nothing if the folder already exists, so files
                             // after the first one in a folder reuse it.
-                            copyDestination.Append(ste);
+                            copyDestination.Append(folderTail);
                             Directory.CreateDirectory(copyDestination.ToString());
                             copyDestination.Append(Path.DirectorySeparatorChar);
 
@@ -591,14 +591,14 @@ namespace Norsanex.CustomControls
                             tester = "?";
                             while (fileInfo.DirectoryName.IndexOf(tester) < 0)
                             {
-                                Dualtester = directoryData[dirindx];
-                                slashIndex = Dualtester.LastIndexOf(Path.DirectorySeparatorChar);
+                                root = directoryData[dirindx];
+                                slashIndex = root.LastIndexOf(Path.DirectorySeparatorChar);
                                 // A root that does not hold the file keeps the seed, as in the CD
                                 // backup loop. When the file's folder path is exactly as long as the
                                 // cut position, Substring would return an empty tail, so the folder's
                                 // own name is used instead.
                                 if (!(fileInfo.FullName + Path.DirectorySeparatorChar).StartsWith(
-                                    Dualtester.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                                    root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                                 {
                                     tester = "?";
                                 }
@@ -858,11 +858,11 @@ namespace Norsanex.CustomControls
             if (searchInformation.currentSearchNode.Next == null)
             {
                 searchInformation.results.Cursor = Cursors.Default;
-                int _length = NativeMethods.SendMessage(searchInformation.results.Handle,
+                int resultCount = NativeMethods.SendMessage(searchInformation.results.Handle,
                                        0x18B,
                                        IntPtr.Zero,
                                        IntPtr.Zero);
-                MessageBox.Show(_length + " files found!", "Results", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(resultCount + " files found!", "Results", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 searchInformation.results.EndUpdate();
             }
         }
@@ -873,7 +873,7 @@ namespace Norsanex.CustomControls
 
             SearchInfo searchInformation = null;
 
-            string ourFile = null;
+            string pattern = null;
 
             object[] args = null;
 
@@ -885,13 +885,13 @@ namespace Norsanex.CustomControls
                 if (llfolders.Count > 0)
                 {
                     node = llfolders.First;
-                    ourFile = searchInformation.filetype;
+                    pattern = searchInformation.filetype;
                     while (node != null)
                     {
                         // searchInformation is one shared object that is changed for each folder.
                         // This is workable only because Invoke blocks until ReturnResults has
                         // finished with it.
-                        searchInformation.filetype = node.Value + ourFile;
+                        searchInformation.filetype = node.Value + pattern;
                         searchInformation.currentSearchNode = node;
                         args = new object[] { searchInformation };
                         searchInformation.results.Invoke(new ReturnResultsDelegate(ReturnResults), args);

@@ -32,7 +32,7 @@ namespace EvlaFen.Controls
 			{
 				//Add must be done when owner is set. First DrawEvent then appears to be
 				//a good place.
-				((System.Windows.Forms.StatusBar) base.Parent).Controls.Add(progressBar);
+				base.Parent.Controls.Add(progressBar);
 				// Prevents adding the bar again on later redraws.
 				isAdded = true;
 			}

@@ -94,8 +94,7 @@ namespace Norsanex.CustomControls
                 // twice.
                 if (api != null)
                 {
-                    DirectoryAPI* p = api;
-                    NativeMethods.Free(p);
+                    NativeMethods.Free(api);
                     api = null;
                 }
             }
@@ -108,8 +107,7 @@ namespace Norsanex.CustomControls
                 sbyte* charPtr;
                 try
                 {
-                    IntPtr val = Marshal.StringToHGlobalAnsi(currentDirectory);
-                    charPtr = (sbyte*)val.ToPointer();
+                    charPtr = (sbyte*)Marshal.StringToHGlobalAnsi(currentDirectory).ToPointer();
                     files = api->getFiles(charPtr);
                     // The count is read from the native struct after getFiles returns. The array
                     // is sized to that count, so an empty folder gives an empty array, not null.
@@ -133,8 +131,7 @@ namespace Norsanex.CustomControls
                     }
                     // The ANSI copy of the path is freed only on success. If an exception is
                     // thrown, it is not released here, and null is returned to the caller.
-                    IntPtr p = new IntPtr(charPtr);
-                    Marshal.FreeHGlobal(p);
+                    Marshal.FreeHGlobal(new IntPtr(charPtr));
                 }
                 catch (Exception e)
                 {
@@ -152,8 +149,7 @@ namespace Norsanex.CustomControls
                 sbyte* charPtr;
                 try
                 {
-                    IntPtr val = Marshal.StringToHGlobalAnsi(currentDirectory);
-                    charPtr = (sbyte*)val.ToPointer();
+                    charPtr = (sbyte*)Marshal.StringToHGlobalAnsi(currentDirectory).ToPointer();
                     directories = api->getDirectories(charPtr);
                     dirList = new string[api->ndirectorySubdirCount];
                     if (api->ndirectorySubdirCount > 0)
@@ -170,8 +166,7 @@ namespace Norsanex.CustomControls
                         NativeMethods.Free(directories);
                         directories = null;
                     }
-                    IntPtr p = new IntPtr(charPtr);
-                    Marshal.FreeHGlobal(p);
+                    Marshal.FreeHGlobal(new IntPtr(charPtr));
                 }
                 catch (Exception e)
                 {
@@ -186,11 +181,9 @@ namespace Norsanex.CustomControls
                 bool flag = false;
                 try
                 {
-                    IntPtr val = Marshal.StringToHGlobalAnsi(currentDirectory);
-                    data = (sbyte*)val.ToPointer();
+                    data = (sbyte*)Marshal.StringToHGlobalAnsi(currentDirectory).ToPointer();
                     flag = api->directoryExists(data);
-                    IntPtr p = new IntPtr(data);
-                    Marshal.FreeHGlobal(p);
+                    Marshal.FreeHGlobal(new IntPtr(data));
                 }
                 catch (Exception e)
                 {
@@ -282,7 +275,7 @@ namespace Norsanex.CustomControls
             // The progress panel draws itself through the status bar's DrawItem event, so the
             // handler must be attached before the panel is added.
             statusbar.DrawItem += new StatusBarDrawItemEventHandler(progressPanel.ParentDrawItemHandler);
-            ((StatusBarPanel)progressPanel).AutoSize = StatusBarPanelAutoSize.Spring;
+            progressPanel.AutoSize = StatusBarPanelAutoSize.Spring;
             progressPanel.ProgressBar.Maximum = 0;
             progressPanel.ProgressBar.Value = 0;
             progressPanel.ProgressBar.Step = 1;

@@ -286,12 +286,12 @@ namespace DirectoryListDemo
 
         private void loadBackupListToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            OpenFileDialog fbdFiles = new OpenFileDialog();
-            fbdFiles.Filter = "Backup List (*.lst)|*.lst";
+            OpenFileDialog ofdFiles = new OpenFileDialog();
+            ofdFiles.Filter = "Backup List (*.lst)|*.lst";
 
-            if (fbdFiles.ShowDialog() == DialogResult.Cancel)
+            if (ofdFiles.ShowDialog() == DialogResult.Cancel)
             {
-                fbdFiles.FileName = "";
+                ofdFiles.FileName = "";
 
             }
             else
@@ -299,9 +299,9 @@ namespace DirectoryListDemo
                 // TraverseDirectory is set as well as passed to Deserialize, so the loaded list
                 // matches the menu's current traversal setting.
                 this.myList.TraverseDirectory = traverseDirectoriesToolStripMenuItem.Checked;
-                this.myList.Deserialize(fbdFiles.FileName, traverseDirectoriesToolStripMenuItem.Checked);
+                this.myList.Deserialize(ofdFiles.FileName, traverseDirectoriesToolStripMenuItem.Checked);
             }
-            fbdFiles.Dispose();
+            ofdFiles.Dispose();
         }
 
         private void saveBackupListToolStripMenuItem_Click(object sender, EventArgs e)
@@ -328,11 +328,11 @@ namespace DirectoryListDemo
 
         private void btnFiles_Click(object sender, EventArgs e)
         {
-            OpenFileDialog fbdFiles = new OpenFileDialog();
-            fbdFiles.Multiselect = true;
-            if (fbdFiles.ShowDialog() == DialogResult.Cancel)
+            OpenFileDialog ofdFiles = new OpenFileDialog();
+            ofdFiles.Multiselect = true;
+            if (ofdFiles.ShowDialog() == DialogResult.Cancel)
             {
-                fbdFiles.FileName = "";
+                ofdFiles.FileName = "";
 
             }
             else
@@ -340,16 +340,16 @@ namespace DirectoryListDemo
                 // A single selected file whose name contains ".lst" after the first character is
                 // loaded as a saved list instead of being added; choosing several files always
                 // adds them, even .lst ones.
-                if (fbdFiles.FileNames.Length==1 && fbdFiles.FileName.IndexOf(".lst")>0)
+                if (ofdFiles.FileNames.Length==1 && ofdFiles.FileName.IndexOf(".lst")>0)
                 {
-                    this.myList.Deserialize(fbdFiles.FileName, traverseDirectoriesToolStripMenuItem.Checked);
+                    this.myList.Deserialize(ofdFiles.FileName, traverseDirectoriesToolStripMenuItem.Checked);
                 }
                 else
                 {
-                    this.myList.Build(fbdFiles.FileNames, traverseDirectoriesToolStripMenuItem.Checked);
+                    this.myList.Build(ofdFiles.FileNames, traverseDirectoriesToolStripMenuItem.Checked);
                 }
             }
-            fbdFiles.Dispose();
+            ofdFiles.Dispose();
         }
 
         private void myList_DragEnter(object sender, DragEventArgs e)
@@ -364,20 +364,20 @@ namespace DirectoryListDemo
 
         private void myList_DragDrop(object sender, DragEventArgs e)
         {
-            String[] iList = null;
-            iList = (String[])e.Data.GetData(DataFormats.FileDrop);
+            String[] droppedPaths = null;
+            droppedPaths = (String[])e.Data.GetData(DataFormats.FileDrop);
             // Only the first dropped path decides the mode: if it contains ".lst" past position
             // zero, that one list is loaded and any other dropped items are ignored; otherwise
             // every dropped path is added.
-            if (iList[0].IndexOf(".lst") > 0)
+            if (droppedPaths[0].IndexOf(".lst") > 0)
             {
-                this.myList.Deserialize(iList[0], traverseDirectoriesToolStripMenuItem.Checked);
+                this.myList.Deserialize(droppedPaths[0], traverseDirectoriesToolStripMenuItem.Checked);
             }        
             else
             {
-                this.myList.Build(iList, traverseDirectoriesToolStripMenuItem.Checked);      
+                this.myList.Build(droppedPaths, traverseDirectoriesToolStripMenuItem.Checked);      
             }
-            iList = null;
+            droppedPaths = null;
         }
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)

@@ -9,9 +9,10 @@ using Xunit;
 namespace DirectoryListDemo.Tests
 {
     /// <summary>
-    /// One test a job, each driving Form1 as the program builds it; related error paths grouped.
+    /// Drives Form1 as the program builds it, one test for each thing the program does, with the
+    /// error paths of that thing in the same test.
     /// </summary>
-    public class JobTests
+    public class Form1Tests
     {
         static string[] Items(ListBox list)
         {
